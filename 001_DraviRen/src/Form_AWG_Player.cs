@@ -45,7 +45,7 @@ namespace DraviRen
 			System.Threading.Thread.Sleep(5);
 
 			ulong f = 0;
-			if (!device.QueryFrequecy(ref f))
+			if (!device.QueryFrequecy(out f))
 			{
 				MessageBox.Show("Uable To Get Device Frequency.", "AWG", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				return;
@@ -53,7 +53,7 @@ namespace DraviRen
 			numberBox_Frequency.number = f;
 			numberBox_Frequency.UpdateText();
 			int p = -17500;
-			if (!device.QueryPower(ref p))
+			if (!device.QueryPower(out p))
 			{
 				MessageBox.Show("Uable To Get Device Power.", "AWG", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				return;
@@ -61,7 +61,7 @@ namespace DraviRen
 			// Power is exchanged in hundredths of a dBm, e.g. 1250 shows as 12.50.
 			numberBox_Pwr.number = p / 100m;
 			numberBox_Pwr.UpdateText();
-			if (!device.QueryState(ref device.OUTPUT, ref device.BBG, ref device.EXTREF))
+			if (!device.QueryState(out device.OUTPUT, out device.BBG, out device.EXTREF))
 			{
 				MessageBox.Show("Uable To Get Device Info.", "AWG", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				return;
