@@ -1,3 +1,4 @@
+using System.Windows.Forms;
 using RalvaVex;
 using RalvaVex.Forms;
 
@@ -13,6 +14,8 @@ namespace DraviRen
 		public Form_Production()
 		{
 			Text = "Production";
+			// The caller places it beside the main window.
+			StartPosition = FormStartPosition.Manual;
 		}
 
 		/// <summary>
