@@ -303,7 +303,7 @@ namespace DraviRen
 					device.BbgStop();
 					break;
 				case WorkType.WriteSD:
-					SD_Append();
+					device.SD_Append(SD_FileName, backgroundWorker1);
 					break;
 				case WorkType.ReadSD:
 					ReadWfm();
