@@ -2144,7 +2144,7 @@ namespace RalvaVex
         public bool SD_Refresh()
         {
             this.page0.Read(this, 0);
-            string str = Encoding.Default.GetString(this.page0.Data, 0, 16);
+            string str = Encoding.Default.GetString(this.page0.Data, 0, 16).Trim(new char[] { (Char)0x00 });
             if (str != "BelraTix AwgWfm")
             {
                 MessageBox.Show("It Seems AWG WFM List Is Not Synchronized, Try Refresh Again.", "AWG",
@@ -2163,9 +2163,9 @@ namespace RalvaVex
             for (int i = 0; i < n; i++)
             {
                 subpage.Read(this, (uint)(8 + i));
-                // All 15 slots of each list page are added, so WaveForms can hold more entries
-                // than WfmCount, including blank ones.
-                for (int k = 0; k < 15; k++)
+                // Only the first WfmCount slots are in use; the last list page may be partly
+                // filled.
+                for (int k = 0; k < 15 && i * 15 + k < this.WfmCount; k++)
                 {
                     wfm = new Wfm();
                     // Entry layout: name at 0 to 15, year at 16 (2 bytes), then month, day, hour,
