@@ -120,7 +120,7 @@ namespace StandIn
 					using (client = listener.AcceptTcpClient())
 						Serve(client.GetStream());
 				}
-			} catch (Exception e) when (e is SocketException || e is ObjectDisposedException) {
+			} catch (Exception e) when (e is SocketException || e is ObjectDisposedException || e is InvalidOperationException) {
 				// stopped
 			}
 		}
