@@ -27,16 +27,12 @@ struct device {
 	uint64_t frequency;     /* Hz */
 	int16_t power;          /* hundredths of dBm */
 	int rf, modulation, ext_ref;
-	uint32_t dsa, vca0, vca1, clock_word[2];
-	uint8_t dac_setting, dac_index, waveform;
-	int16_t wfm_offset, qmc_offset;
 	uint16_t alc_staged[256];
 	int alc_count;
 	uint32_t alc_address;
 	uint16_t qmc_staged[256], qmc[65536];
 	struct buffer alc, card, ddr;
 	size_t ddr_written;     /* bytes of onboard memory written from address 0 on */
-	int playing;
 };
 
 static struct device devices[MAX_DEVICES];
@@ -163,17 +159,9 @@ int ConfigMMCM(void *h, uint16_t D, uint32_t M, uint32_t M0, uint32_t M1, uint32
 	return of(h) != NULL;
 }
 
-static int built_in_waveform(void *h, uint8_t n)
-{
-	struct device *d = of(h);
-	if (!d)
-		return 0;
-	d->waveform = n;
-	return 1;
-}
-int Write_Wavwform1(void *h) { return built_in_waveform(h, 1); }
-int Write_Wavwform2(void *h) { return built_in_waveform(h, 2); }
-int Write_Wavwform3(void *h) { return built_in_waveform(h, 3); }
+int Write_Wavwform1(void *h) { return of(h) != NULL; }
+int Write_Wavwform2(void *h) { return of(h) != NULL; }
+int Write_Wavwform3(void *h) { return of(h) != NULL; }
 
 /* Three characters of identity part 0, 1 or 2 from the offset asked, space padded. */
 static uint32_t identity(struct device *d, uint8_t part, uint8_t offset)
@@ -208,8 +196,6 @@ static void command(struct device *d, const uint8_t f[4], int direct)
 	case 0x00: break;                                            /* link */
 	case 0x01: break;                                            /* unlink */
 	case 0x12:                                                   /* DAC clock, one data frame follows */
-		d->dac_index = f[1];
-		d->clock_word[0] = f[2] | (uint32_t)f[3] << 8;
 		d->data_frames = 1;
 		break;
 	case 0x14: d->frequency = (d->frequency & 0xFFFFFF) | (uint64_t)v << 24; break;
@@ -228,9 +214,7 @@ static void command(struct device *d, const uint8_t f[4], int direct)
 		d->reply = magnitude << 8 | (d->power < 0 ? 0x80000000u : 0);
 		break;
 	}
-	case 0x23: d->dsa = v; break;
-	case 0x24: d->vca0 = v; break;
-	case 0x25: d->vca1 = v; break;
+	case 0x23: case 0x24: case 0x25: break;                      /* DSA, VCA0, VCA1 */
 	case 0x26:
 		d->alc_address = v;
 		d->alc_count = 0;
@@ -256,8 +240,7 @@ static void command(struct device *d, const uint8_t f[4], int direct)
 	case 0x2B: memcpy(d->qmc + f[1] * 256, d->qmc_staged, sizeof d->qmc_staged); break;
 	case 0x2C: d->reply = (uint32_t)d->qmc[f[1] | f[2] << 8] << 8; break;
 	case 0x2D: d->reply = identity(d, f[1], f[3]); break;
-	case 0x2F: d->wfm_offset = (int16_t)(f[1] | f[2] << 8); break;
-	case 0x30: d->qmc_offset = (int16_t)(f[1] | f[2] << 8); break;
+	case 0x2F: case 0x30: break;                                 /* power offsets */
 	case 0x31: d->reply = ACK | (d->power > 1500 ? 0x100u : 0); break;  /* over 15 dBm */
 	default: d->reply = 0; break;                                /* unknown: no ack */
 	}
@@ -269,8 +252,6 @@ static int frame(void *h, const uint8_t f[4], int direct)
 	if (!d)
 		return 0;
 	if (d->data_frames > 0) {
-		if (direct)
-			d->clock_word[1] = f[0] | (uint32_t)f[1] << 8 | (uint32_t)f[2] << 16 | (uint32_t)f[3] << 24;
 		if (--d->data_frames == 0)
 			d->reply = ACK;
 		return 1;
@@ -340,14 +321,7 @@ int WriteDDR(void *h, uint32_t address, uint8_t *data, uint16_t len64)
 	return 1;
 }
 
-int DacSet(void *h, uint8_t setting)
-{
-	struct device *d = of(h);
-	if (!d)
-		return 0;
-	d->dac_setting = setting;
-	return 1;
-}
+int DacSet(void *h, uint8_t setting) { (void)setting; return of(h) != NULL; }
 
 /* Plays words start..stop of onboard memory, which must lie inside what was written. */
 int DacStart(void *h, uint32_t start, uint32_t stop, uint8_t msg[4])
@@ -355,17 +329,14 @@ int DacStart(void *h, uint32_t start, uint32_t stop, uint8_t msg[4])
 	struct device *d = of(h);
 	if (!d)
 		return 0;
-	d->playing = start <= stop && ((size_t)stop + 1) * 8 <= d->ddr_written;
-	memcpy(msg, d->playing ? "ACK" : "NAK", 4);
+	memcpy(msg, start <= stop && ((size_t)stop + 1) * 8 <= d->ddr_written ? "ACK" : "NAK", 4);
 	return 1;
 }
 
 int DacStop(void *h, uint8_t msg[4])
 {
-	struct device *d = of(h);
-	if (!d)
+	if (!of(h))
 		return 0;
-	d->playing = 0;
 	memcpy(msg, "STOP", 4);
 	return 1;
 }
