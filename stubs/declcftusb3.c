@@ -101,6 +101,18 @@ int GetHandelByIndex(uint8_t index, void **handle)
 	return 1;
 }
 
+/* The same handle as GetHandelByIndex gives the generator whose 16-byte serial matches. */
+int GetHandelBySerial(uint8_t serial[16], void **handle)
+{
+	char own[16];
+	for (int i = 0; i < count_setting(); i++) {
+		serial_of(i, own);
+		if (memcmp(own, serial, 16) == 0)
+			return GetHandelByIndex((uint8_t)i, handle);
+	}
+	return 0;
+}
+
 int InitGPIO(void *h) { return of(h) != NULL; }
 int RestDevice(void *h, uint64_t ms) { (void)ms; return of(h) != NULL; }
 int UnLink(void *h) { return of(h) != NULL; }

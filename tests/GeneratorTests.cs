@@ -280,7 +280,15 @@ namespace AwgPlayer.Tests
 		[Fact]
 		public void LibraryCalls_AreAcknowledged()
 		{
-			Usb3Device device = Link();
+			Usb3Device device = new Usb3Device { WRDelay = 0, PageDelay = 0 };
+			byte[] serial = new byte[16];
+			Assert.Equal(1, Usb3Device.GetSerial(serial, 0));
+			byte[] unknown = (byte[])serial.Clone();
+			unknown[12]++;  // "AWG-STUB-0002": no such generator
+			Assert.Equal(0, Usb3Device.GetHandelBySerial(unknown, ref device.Handel));
+			Assert.Equal(IntPtr.Zero, device.Handel);
+			Assert.Equal(1, Usb3Device.GetHandelBySerial(serial, ref device.Handel));
+			Assert.True(device.Open());
 
 			Assert.True(device.ReadReg());
 			Assert.True(device.GetDeviceConfig());
