@@ -284,24 +284,6 @@ int ReadMcu(void *h, uint32_t *value)
 	return 1;
 }
 
-int TFWrite(void *h, uint32_t page, uint8_t data[PAGE])
-{
-	struct device *d = of(h);
-	if (!d || !reserve(&d->card, ((size_t)page + 1) * PAGE))
-		return 0;
-	memcpy(d->card.data + (size_t)page * PAGE, data, PAGE);
-	return 1;
-}
-
-int TFRead(void *h, uint32_t page, uint8_t data[PAGE])
-{
-	struct device *d = of(h);
-	if (!d || !reserve(&d->card, ((size_t)page + 1) * PAGE))
-		return 0;
-	memcpy(data, d->card.data + (size_t)page * PAGE, PAGE);
-	return PAGE;
-}
-
 int TFWritePages(void *h, uint32_t page, uint32_t count, uint8_t *data)
 {
 	struct device *d = of(h);
@@ -318,6 +300,16 @@ int TFReadPages(void *h, uint32_t page, uint32_t count, uint8_t *data)
 		return 0;
 	memcpy(data, d->card.data + (size_t)page * PAGE, (size_t)count * PAGE);
 	return 1;
+}
+
+int TFWrite(void *h, uint32_t page, uint8_t data[PAGE])
+{
+	return TFWritePages(h, page, 1, data);
+}
+
+int TFRead(void *h, uint32_t page, uint8_t data[PAGE])
+{
+	return TFReadPages(h, page, 1, data) ? PAGE : 0;
 }
 
 /* address counts 8-byte words, len64 blocks of 64 bytes. */
