@@ -258,6 +258,14 @@ namespace AwgPlayer.Tests
 				Assert.Equal("133", list.Items[1].SubItems[2].Text);
 				Assert.StartsWith("first@", list.Items[1].SubItems[1].Text);
 			}
+
+			// After a restart the next waveform goes after the two the card holds.
+			Usb3Device restarted = Link();
+			Assert.True(restarted.SD_Append(second, Worker()));
+			SD_Page page0 = new SD_Page();
+			Assert.True(page0.Read(restarted, 0));
+			Assert.Equal(3, BitConverter.ToInt32(page0.Data, 0x20));
+			Assert.Equal(147u, BitConverter.ToUInt32(page0.Data, 0x40));
 		}
 
 		[Fact]

@@ -447,15 +447,21 @@ namespace DraviRen
 		/// Writes one .wfm file into device memory in order: an info page at PageAddress, the data
 		/// pages after it, a directory entry, then the page 0 header with the new count and free
 		/// address. It runs on the worker thread and always returns false after showing a message
-		/// when any step fails.
+		/// when any step fails. The count, the free address and page 0 are first read from the
+		/// card, so a restart or a Clear in between leaves no stale positions.
 		/// </summary>
 		private bool SD_Append()
 		{
+			if (!device.SD_Refresh()) return false;
+			page0.Read(device, 0);
+			WfmCount = BitConverter.ToInt32(page0.Data, 32);
+			PageAddress = BitConverter.ToUInt32(page0.Data, 64);
 			uint NextAddress = PageAddress;
 			byte[] attribute = new byte[128];
+			FileStream fs = null;
 			try
 			{
-				FileStream fs = new FileStream(SD_FileName, FileMode.Open);
+				fs = new FileStream(SD_FileName, FileMode.Open);
 				BinaryReader br = new BinaryReader(fs, new UTF8Encoding());
 				br.BaseStream.Seek(0, SeekOrigin.Begin);
 				// Length is rounded up to whole 512-byte pages, e.g. 1000 bytes gives 1 page plus
@@ -469,6 +475,8 @@ namespace DraviRen
 				if (tatstr.Substring(0, 4) != "#WFM")
 				{
 					MessageBox.Show("Invalidate WaveForm Format","AWG",MessageBoxButtons.OK, MessageBoxIcon.Information);
+					br.Close();
+					fs.Close();
 					return false;
 				}
 				Array.Copy(page.Data, 256, attribute, 120, 4);
@@ -530,6 +538,8 @@ namespace DraviRen
 				if (!page.Read(device, nPage))
 				{
 					MessageBox.Show("Fail To Read AWG Memory.", "Awg Memory", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+					br.Close();
+					fs.Close();
 					return false;
 				}
 				int offset = (WfmCount % 15) * 32;
@@ -582,6 +592,8 @@ namespace DraviRen
 				if (!page.Write(device, (uint)iPage))
 				{
 					MessageBox.Show("Fail To Write AWG Memory.", "Awg Memory", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+					br.Close();
+					fs.Close();
 					return false;
 				}
 				//Add Count
@@ -598,6 +610,8 @@ namespace DraviRen
 				if (!page0.Write(device, 0u))
 				{
 					MessageBox.Show("Fail To Write AWG Memory.", "Awg Memory", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+					br.Close();
+					fs.Close();
 					return false;
 				}
 				// The next append starts where this file's data ended.
@@ -634,6 +648,7 @@ namespace DraviRen
 			}
 			catch
 			{
+				if (fs != null) fs.Close();
 				MessageBox.Show("Unkonwn Error.", "Awg", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				return false;
 			}

@@ -2283,15 +2283,19 @@ namespace RalvaVex
         /// <summary>
         /// Writes the 512-byte header page at PageAddress, then the remaining data in blocks of up
         /// to 511 pages. After that it adds a list entry, updates page 0, and sends a 128-byte info
-        /// block to the MCU.
+        /// block to the MCU. The list is refreshed first, so after a restart the count, the free
+        /// page and page 0 are the card's.
         /// </summary>
         public bool SD_Append(string filename, BackgroundWorker background)
         {
+            if (!this.SD_Refresh())
+                return false;
             uint addr = this.PageAddress;
             byte[] info = new byte[128];
+            FileStream fs = null;
             try
             {
-                FileStream fs = new FileStream(filename, FileMode.Open);
+                fs = new FileStream(filename, FileMode.Open);
                 BinaryReader fr = new BinaryReader(fs, new UTF8Encoding());
                 fr.BaseStream.Seek(0, System.IO.SeekOrigin.Begin);
                 int pages = (int)(fr.BaseStream.Length / 512);
@@ -2305,6 +2309,8 @@ namespace RalvaVex
                 {
                     MessageBox.Show("Invalidate WaveForm Format", "AWG",
                    MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    fr.Close();
+                    fs.Close();
                     return false;
                 }
                 // Info block layout: name at 0, year at 16, month at 18, day at 19, start page at
@@ -2371,6 +2377,8 @@ namespace RalvaVex
                 {
                     MessageBox.Show("Fail To Read AWG Memory.", "Awg Memory",
                    MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    fr.Close();
+                    fs.Close();
                     return false;
                 }
                 // The new entry goes into slot WfmCount % 15 of list page 8 + WfmCount / 15. For
@@ -2419,6 +2427,8 @@ namespace RalvaVex
                 {
                     MessageBox.Show("Fail To Write AWG Memory.", "Awg Memory",
                    MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    fr.Close();
+                    fs.Close();
                     return false;
                 }
                 this.WfmCount++;
@@ -2432,6 +2442,8 @@ namespace RalvaVex
                 {
                     MessageBox.Show("Fail To Write AWG Memory.", "Awg Memory",
                    MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    fr.Close();
+                    fs.Close();
                     return false;
                 }
 
@@ -2468,6 +2480,8 @@ namespace RalvaVex
             }
             catch
             {
+                if (fs != null)
+                    fs.Close();
                 MessageBox.Show("Unkonwn Error.", "Awg",
                    MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return false;
