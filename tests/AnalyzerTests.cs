@@ -1,7 +1,10 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using DraviRen;
 using StandIn;
 using Xunit;
@@ -74,6 +77,26 @@ namespace AwgPlayer.Tests
 				"SENS:BAND:RES?", "SENS:BAND:VID?", "INIT:CONT?", "INST:SEL?", "CALC:MARK:FUNC?", "CALC:MARK:X?" };
 			Assert.Equal(new[] { "0", "-30", "25", "1000000000", "10000000", "10000", "30000", "1", "SA", "OFF", "1002000000" },
 				queries.Select(q => Query(fsq, q)));
+		}
+
+		[Fact]
+		public void NumbersAreSentAndReadWithAPoint_UnderACommaCulture()
+		{
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try {
+				viFsq fsq = Connect(-20.5);
+				double y;
+				Assert.Equal(0, fsq.GetMarker(out y));
+				Assert.Equal(-20.5, y, 3);
+
+				fsq.SetFrequency(1000.5);
+				fsq.SetMarker(1002.25);
+				Assert.Equal("1000500000", Query(fsq, "SENS:FREQ:CENT?"));
+				Assert.Equal("1002250000", Query(fsq, "CALC:MARK:X?"));
+			} finally {
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
 		}
 
 		[Fact]
@@ -196,6 +219,9 @@ namespace AwgPlayer.Tests
 			Assert.True(fsq.QueryAtt(out att) < 0);
 			Assert.Equal("Error", att);
 			Assert.True(fsq.GetTrace32(out trace) < 0);
+			Task<int> sweep = Task.Run(() => fsq.TrigOnce());
+			Assert.True(sweep.Wait(10000));
+			Assert.True(sweep.Result < 0);
 		}
 	}
 }

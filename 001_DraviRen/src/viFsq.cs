@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using wsIO;
 using System.Windows.Forms;
@@ -121,7 +122,7 @@ namespace DraviRen
         /// <returns>Return error code</returns>
         public virtual int SetRefer(decimal refer)
         {
-            return instr.Write("DISP:WIND:TRAC:Y:RLEV " + refer.ToString());
+            return instr.Write("DISP:WIND:TRAC:Y:RLEV " + refer.ToString(CultureInfo.InvariantCulture));
         }
         /// <summary>
         /// Setting FSQ attenuation
@@ -136,7 +137,7 @@ namespace DraviRen
             if (attAuto)
                 return instr.Write("POW:ATT:Auto ON");
             else
-                return instr.Write("POW:ATT " + att.ToString());
+                return instr.Write("POW:ATT " + att.ToString(CultureInfo.InvariantCulture));
         }
         /// <summary>
         /// Queary FSQ attenuation
@@ -196,9 +197,9 @@ namespace DraviRen
         /// <returns>Return error code</returns>
         public virtual int SetFrequency(double freq)
         {
-            // The frequency is sent in MHz with no space before the unit. double.ToString uses the
-            // current culture, so a comma decimal separator would reach the instrument as it is.
-            return instr.Write("SENS:FREQ:CENT " + freq.ToString() + "MHz");
+            // The frequency is sent in MHz with no space before the unit, with a point as the
+            // decimal separator whatever the current culture.
+            return instr.Write("SENS:FREQ:CENT " + freq.ToString(CultureInfo.InvariantCulture) + "MHz");
 
         }
         /// <summary>
@@ -208,7 +209,7 @@ namespace DraviRen
         /// <returns>Return error code</returns>
         public virtual int SetSpan(decimal span)
         {
-            return instr.Write("SENS:FREQ:SPAN " + span.ToString() + " Hz");
+            return instr.Write("SENS:FREQ:SPAN " + span.ToString(CultureInfo.InvariantCulture) + " Hz");
         }
 
         /// <summary>
@@ -219,7 +220,7 @@ namespace DraviRen
         /// <returns>Return error code</returns>
         public virtual int SetRbw(decimal rbw)
         {
-            return instr.Write("SENS:BAND:RES " + rbw.ToString() + " Hz");
+            return instr.Write("SENS:BAND:RES " + rbw.ToString(CultureInfo.InvariantCulture) + " Hz");
         }
         /// <summary>
         /// Setting VBW
@@ -229,7 +230,7 @@ namespace DraviRen
         /// <returns>Return error code</returns>
         public virtual int SetVbw(decimal vbw)
         {
-            return instr.Write("SENS:BAND:VID " + vbw.ToString() + " Hz");
+            return instr.Write("SENS:BAND:VID " + vbw.ToString(CultureInfo.InvariantCulture) + " Hz");
         }
         /// <summary>
         /// Setting FSQ trigger : single sweep
@@ -259,9 +260,10 @@ namespace DraviRen
             // blocks until the sweep is done.
             instr.Write("INIT:IMM;*WAI; *ESR?");
             string ret = string.Empty;
-            // Keep reading until a non-empty reply arrives. Nothing limits the number of reads, so
-            // the loop only ends once a reply comes back.
-            while (ret.Length < 1 || ErrorCode < 0)
+            // Keep reading until a non-empty reply arrives, for at most 10 reads (each waits up to
+            // the read timeout), so a silent or lost instrument ends in the negative status.
+            int reads = 0;
+            while ((ret.Length < 1 || ErrorCode < 0) && reads++ < 10)
             {
                 instr.Read(ref ret);
             }
@@ -278,7 +280,7 @@ namespace DraviRen
             // The marker is switched on before being positioned, so the X setting applies to an
             // active marker.
             instr.Write("CALC:MARK1:STAT ON");
-            return instr.Write("CALC:MARK1:X " + freq.ToString() + "MHz");
+            return instr.Write("CALC:MARK1:X " + freq.ToString(CultureInfo.InvariantCulture) + "MHz");
         }
 
         /// <summary>
@@ -298,7 +300,7 @@ namespace DraviRen
                 instr.Read("CALC:MARK:Y?", ref ret);
                 if (ErrorCode < 0)
                     return ErrorCode;
-                y = y + Convert.ToDouble(ret);
+                y = y + Convert.ToDouble(ret, CultureInfo.InvariantCulture);
             }
             y = y / Average;
             return ErrorCode;
@@ -315,7 +317,7 @@ namespace DraviRen
                 MessageBox.Show("Error", "FSU", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return 0;
             }
-            result = Convert.ToDouble(ret);
+            result = Convert.ToDouble(ret, CultureInfo.InvariantCulture);
             // Raise the reference level in 20 dB steps until the peak sits at or below it, so a
             // clipped reading is never kept. Each step sweeps again and re-reads the marker, and
             // there is no upper limit on how often it repeats.
@@ -333,7 +335,7 @@ namespace DraviRen
                     MessageBox.Show("Error", "FSU", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return 0;
                 }
-                result = Convert.ToDouble(ret);
+                result = Convert.ToDouble(ret, CultureInfo.InvariantCulture);
             }
             // Once the peak is under the reference, lower it in 40 dB steps while it sits more
             // than 50 dB above the peak. A 40 dB step cannot push the reference below a peak that
@@ -353,7 +355,7 @@ namespace DraviRen
                     MessageBox.Show("Error", "FSU", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return 0;
                 }
-                result = Convert.ToDouble(ret);
+                result = Convert.ToDouble(ret, CultureInfo.InvariantCulture);
             }
             // After the level is settled, average over fresh sweeps. With Average of 1, the last
             // reading from the adjustment loops is the result.
@@ -370,7 +372,7 @@ namespace DraviRen
                         MessageBox.Show("Error", "FSU", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         return 0;
                     }
-                    result = result + Convert.ToDouble(ret);
+                    result = result + Convert.ToDouble(ret, CultureInfo.InvariantCulture);
                 }
             }
             // When Average is 1 this divides by one. Average of zero gives infinity or NaN,
@@ -397,7 +399,7 @@ namespace DraviRen
                     return ErrorCode;
                 // The reply is parsed as a float and then widened to decimal, so precision is
                 // limited to the single-precision value.
-                y = y + (decimal)Convert.ToSingle(ret);
+                y = y + (decimal)Convert.ToSingle(ret, CultureInfo.InvariantCulture);
             }
             y = y / Average;
             return ErrorCode;
