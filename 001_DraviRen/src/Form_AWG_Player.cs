@@ -16,7 +16,8 @@ namespace DraviRen
 	{
 		/// <summary>
 		/// If no device is found the constructor returns early, so the frequency and power handlers
-		/// are never attached and no state is queried.
+		/// are never attached and no state is queried. With several devices none is linked until
+		/// one is chosen in the list, so no state is queried either.
 		/// </summary>
 		public Form_AWG_Player()
 		{
@@ -38,6 +39,7 @@ namespace DraviRen
 
 			listView_SD.Columns.Add("Address");
 			listView_SD.Columns.Add("Length");
+			if (device.Handel == IntPtr.Zero) return;
 			//Query Power & Frequency & Output Status
 			System.Threading.Thread.Sleep(250);
 			if (!device.QueryIdn(out string dummy)) MessageBox.Show("Fail To Set Get Devie Info", "AWG", MessageBoxButtons.OK, MessageBoxIcon.Warning);
