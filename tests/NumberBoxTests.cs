@@ -12,9 +12,11 @@ namespace AwgPlayer.Tests
 		/// </summary>
 		class KeyedNumberBox : NumberBox
 		{
-			public void Press(Keys key)
+			public KeyEventArgs Press(Keys key)
 			{
-				OnKeyDown(new KeyEventArgs(key));
+				KeyEventArgs e = new KeyEventArgs(key);
+				OnKeyDown(e);
+				return e;
 			}
 		}
 
@@ -48,6 +50,18 @@ namespace AwgPlayer.Tests
 		}
 
 		[Fact]
+		public void LeftAndRight_MoveTheCaretOnePlace_AndAreHandled()
+		{
+			KeyedNumberBox box = NewBox();
+			box.SelectionStart = 5;
+
+			Assert.True(box.Press(Keys.Left).Handled);
+			Assert.Equal(4, box.SelectionStart);
+			Assert.True(box.Press(Keys.Right).Handled);
+			Assert.Equal(5, box.SelectionStart);
+		}
+
+		[Fact]
 		public void Number_IsClampedToTheRange()
 		{
 			KeyedNumberBox box = NewBox();
@@ -77,6 +91,12 @@ namespace AwgPlayer.Tests
 			box.Press(Keys.Return);
 
 			Assert.True(changed);
+			Assert.Equal(9876543.219m, box.Number);
+			Assert.Equal("9,876,543.22", box.Text);
+
+			// Text that is not a number keeps the last one.
+			box.Text = "98x";
+			box.Press(Keys.Return);
 			Assert.Equal(9876543.219m, box.Number);
 			Assert.Equal("9,876,543.22", box.Text);
 		}

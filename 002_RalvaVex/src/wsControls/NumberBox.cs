@@ -47,11 +47,13 @@ namespace RalvaVex.wsControls
 				break;
 			case Keys.Left:
 				// The caret is kept at index 1 or later, so the step exponent never takes in the
-				// leftmost position.
+				// leftmost position. The key is handled here, so the box does not move it again.
+				e.Handled = true;
 				if (SelectionStart > 1) SelectionStart--;
 				else SelectionStart = 1;
 				break;
 			case Keys.Right:
+				e.Handled = true;
 				if (SelectionStart < Text.Length - 1) SelectionStart++;
 				break;
 			case Keys.Return:
@@ -73,8 +75,8 @@ namespace RalvaVex.wsControls
 			UpdateText();
 		}
 		/// <summary>
-		/// newString is built here but never read; only GetNumber on Text decides whether parsing
-		/// succeeds.
+		/// newString is built here but never read. GetNumber keeps the last number for text it
+		/// cannot parse, and UpdateText then shows that number again.
 		/// </summary>
 		public bool ValidateText() {
 			string newString = Text;
@@ -94,8 +96,8 @@ namespace RalvaVex.wsControls
 		}
 		/// <summary>
 		/// Counts the separators to the right of the caret, so callers can work out the digit place
-		/// under it, then parses Text with commas trimmed only from the ends. Convert.ToDecimal
-		/// throws on text it cannot parse.
+		/// under it, then parses Text with commas trimmed only from the ends. Text it cannot parse
+		/// leaves number as it was.
 		/// </summary>
 		private int GetNumber() {
 			int ss = SelectionStart;
@@ -105,7 +107,7 @@ namespace RalvaVex.wsControls
 				ss++;
 			}
 			string numberText = Text.Trim(new char[] { ',' });
-			number = Convert.ToDecimal(numberText);
+			if (decimal.TryParse(numberText, out decimal parsed)) number = parsed;
 			return iComma;
 		}
 		public decimal Number {
@@ -113,8 +115,8 @@ namespace RalvaVex.wsControls
 			set {
 				if (number == value) return;
 				number = value;
-				if (NumberChanged != null) NumberChanged(this, new EventArgs());
 				UpdateText();
+				if (NumberChanged != null) NumberChanged(this, new EventArgs());
 			}
 		}
 		public decimal number;
