@@ -42,12 +42,20 @@ namespace AwgPlayer.Tests
 		}
 
 		[Fact]
-		public void UpdateProperty_ThrowsOnAnEmptyManufacturer()
+		public void UpdateProperty_SkipsThePidBytes_AndTakesAnEmptyManufacturer()
 		{
 			byte[] descriptor = new byte[128];
-			descriptor[4] = 3;
+			BitConverter.GetBytes((ushort)0x4103).CopyTo(descriptor, 2);
+			Encoding.ASCII.GetBytes("Maker.\u0003Generator\u0003").CopyTo(descriptor, 4);
+			UsbDeviceProperty property = new UsbDeviceProperty();
 
-			Assert.Throws<ArgumentOutOfRangeException>(() => new UsbDeviceProperty().UpdateProperty(descriptor));
+			Assert.True(property.UpdateProperty(descriptor));
+			Assert.Equal("Maker", property.Manufacturer);
+
+			descriptor = new byte[128];
+			descriptor[4] = 3;
+			Assert.True(property.UpdateProperty(descriptor));
+			Assert.Equal(string.Empty, property.Manufacturer);
 		}
 
 		[Fact]

@@ -18,13 +18,12 @@ namespace RalvaVex
 
 		/// <summary>
 		/// Reads VID and PID as little-endian words at bytes 0 and 2, then scans printable ASCII
-		/// from byte 2 on, so the PID bytes can land in Manufacturer too. A byte of 3 ends each
-		/// field, and at most 128 bytes are scanned.
+		/// from byte 4 on. A byte of 3 ends each field, and at most 128 bytes are scanned.
 		/// </summary>
 		public bool UpdateProperty(byte[] descriptor) {
 			VID = BitConverter.ToUInt16(descriptor, 0);
 			PID = BitConverter.ToUInt16(descriptor, 2);
-			int i = 2;
+			int i = 4;
 			Manufacturer = string.Empty;
 			for (; i < 128; i++) {
 				if (descriptor[i] > 31 && descriptor[i] < 127)
@@ -33,8 +32,8 @@ namespace RalvaVex
 					break;
 				}
 			}
-			// Drops the last character kept. An empty Manufacturer makes this Substring throw.
-			Manufacturer = Manufacturer.Substring(0, Manufacturer.Length - 1);
+			// Drops the last character kept; an empty Manufacturer stays empty.
+			if (Manufacturer.Length > 0) Manufacturer = Manufacturer.Substring(0, Manufacturer.Length - 1);
 			i++;
 			ProductDesc = string.Empty;
 			for (; i < 128; i++) {
