@@ -252,6 +252,9 @@ namespace AwgPlayer.Tests
 
 				Click(Find<Button>(window, "button_SD_Delete"));
 				Assert.Single(list.Items);
+				SD_Page listPage = new SD_Page();
+				Assert.True(listPage.Read(device, 8));
+				Assert.True(listPage.Data.Skip(32).Take(32).All(b => b == 0));
 				SetField(window, "SD_FileName", first);
 				RunJob(window, WorkType.WriteSD);
 				Assert.Equal(2, list.Items.Count);

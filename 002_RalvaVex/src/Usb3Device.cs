@@ -2231,17 +2231,17 @@ namespace RalvaVex
         public bool SD_DeleteLast()
         {
             SD_Page subpage = new SD_Page();
-            uint n = (uint)(8 + this.WfmCount / 15);
+            uint n = (uint)(8 + (this.WfmCount - 1) / 15);
             if (!subpage.Read(this, n))
             {
                 MessageBox.Show("Fail To Read AWG Memory.", "Awg Memory",
                    MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return false;
             }
-            int p = this.WfmCount % 15 * 32;
+            int p = (this.WfmCount - 1) % 15 * 32;
             Array.Clear(subpage.Data, p, 32);
             subpage.ApplySum16();
-            int a = 8 + this.WfmCount / 15;
+            int a = 8 + (this.WfmCount - 1) / 15;
             if (!subpage.Write(this, (uint)a))
             {
                 MessageBox.Show("Fail To Write AWG Memory.", "Awg Memory",
