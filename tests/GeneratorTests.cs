@@ -283,7 +283,12 @@ namespace AwgPlayer.Tests
 			}
 
 			Assert.True(device.AlcWriteData(alc, Worker()));
-			Assert.True(device.AlcCheckData(alc, Worker()));
+			BackgroundWorker check = Worker();
+			int reports = 0;
+			check.ProgressChanged += (s, e) => reports++;
+			Assert.True(device.AlcCheckData(alc, check));
+			// One report for each 8 of the table's 512 bytes, then 100.
+			Assert.Equal(512 / 8 + 1, reports);
 			Assert.True(device.QmcWriteData(qmc, Worker()));
 			Assert.True(device.QmcCheckData(qmc, Worker()));
 		}

@@ -972,15 +972,15 @@ namespace RalvaVex
         }
 
         /// <summary>
-        /// Steps through alcArray 8 at a time. At each byte address it reads three words, at +0, +4
-        /// and +6, and compares them with entries i/2, i/2+2 and i/2+3. The word at +2 is never
-        /// checked.
+        /// Steps through the table's bytes (two per entry of alcArray) 8 at a time. At each byte
+        /// address it reads three words, at +0, +4 and +6, and compares them with entries i/2,
+        /// i/2+2 and i/2+3. The word at +2 is never checked.
         /// </summary>
         public bool AlcCheckData(Collection<short> alcArray, BackgroundWorker background)
         {
             short val = 0;
             uint addr;
-            for (int i = 0; i < alcArray.Count; i += 8)
+            for (int i = 0; i < alcArray.Count * 2; i += 8)
             {
                 addr = (uint)(ALC_ADDRESS + i);
                 if (!AlcReadData16(addr, out val))
@@ -1019,7 +1019,7 @@ namespace RalvaVex
                     MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return false;
                 }
-                background.ReportProgress(i * 100 / alcArray.Count);
+                background.ReportProgress(i * 50 / alcArray.Count);
             }
             background.ReportProgress(100);
             return true;
