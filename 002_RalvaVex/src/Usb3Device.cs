@@ -344,7 +344,10 @@ namespace RalvaVex
         public bool Open()
         {
             if (!Open(Handel))
+            {
                 System.Windows.Forms.MessageBox.Show("Unable To Open Device", "USB Device Fail", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return false;
+            }
             return true;
         }
 
@@ -436,7 +439,10 @@ namespace RalvaVex
         public bool Close()
         {
             if (!Close(Handel))
+            {
                 System.Windows.Forms.MessageBox.Show("Unable To Close Device", "USB Device Fail", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return false;
+            }
 
             return true;
         }
