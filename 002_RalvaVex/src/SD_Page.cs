@@ -66,8 +66,7 @@ namespace RalvaVex
 			}
 			// A write only counts as good when reading the page back matches every byte.
 			if (device.SWriteTF(Data, page_address, 0, 512)) {
-				device.SReadTF(page_address, rd, 0, 512);
-				if (Data.SequenceEqual(rd)) return true;
+				if (device.SReadTF(page_address, rd, 0, 512) && Data.SequenceEqual(rd)) return true;
 			}
 			return false;
 		}

@@ -635,7 +635,7 @@ namespace RalvaVex
         {
             uint tempa = regaddr << 16;
             data = 0xffffffff;
-            if (WriteReg(this.Handel, BBG_SPI_ADDR, data) != 1)
+            if (WriteReg(this.Handel, BBG_SPI_ADDR, tempa) != 1)
                 return false;
             if (ReadReg(this.Handel, BBG_SPI_DAT, ref data) != 1)
                 return false;
@@ -693,7 +693,7 @@ namespace RalvaVex
             if (!WriteMcu32(cmd, out res))
                 return false;
             byte[] resbytes = BitConverter.GetBytes(res);
-            idn = Encoding.ASCII.GetString(resbytes, 1, resbytes.Length - 1);
+            idn += Encoding.ASCII.GetString(resbytes, 1, resbytes.Length - 1);
             cmd[3] = 0x03;
             if (!WriteMcu32(cmd, out res))
                 return false;
@@ -1091,7 +1091,7 @@ namespace RalvaVex
                 {
                     if (!QmcRecord16((byte)k, dat[i]))
                     {
-                        MessageBox.Show("Fail To Set QMC Data: [" + k.ToString() + "] = " + dat[k].ToString(), "CAL",
+                        MessageBox.Show("Fail To Set QMC Data: [" + k.ToString() + "] = " + dat[i].ToString(), "CAL",
                    MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         return false;
                     }
@@ -1161,7 +1161,7 @@ namespace RalvaVex
 
         public bool BbgCorrection()
         {
-            ushort offset = (ushort)((FREQUENCY - QMC_FREQ_MIN) / 25000000);
+            ushort offset = (ushort)(FREQUENCY < QMC_FREQ_MIN ? 0 : (FREQUENCY - QMC_FREQ_MIN) / 25000000);
             offset *= 6;
             ushort iOfs = 0;
             if (!QmcReadData16(offset, out iOfs))
