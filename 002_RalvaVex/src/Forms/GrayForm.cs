@@ -89,8 +89,11 @@ namespace RalvaVex.Forms
 			// outside the client area.
 			Pen p = new Pen(Color.FromArgb(32, 32, 32), 8f);
 			e.Graphics.DrawRectangle(p, rBorder);
+			p.Dispose();
 			if (Logo != null) e.Graphics.DrawImage(Logo, 10, 8, 22, 22);
-			e.Graphics.DrawString(this.Text, this.Font, new SolidBrush(this.ForeColor), 36, 8);
+			SolidBrush brush = new SolidBrush(this.ForeColor);
+			e.Graphics.DrawString(this.Text, this.Font, brush, 36, 8);
+			brush.Dispose();
 		}
 	}
 }

@@ -39,7 +39,10 @@ namespace RalvaVex.Forms
 			Rectangle rect = this.ClientRectangle;
 			graphicsPath.AddEllipse(rect);
 			// Clips the control to an ellipse so the square corners are not shown.
+			Region region = this.Region;
 			this.Region = new Region(graphicsPath);
+			if (region != null) region.Dispose();
+			graphicsPath.Dispose();
 			if (ShowOuter) {
 				// Half-transparent red while hovered.
 				g.Clear(Color.FromArgb(128, Color.Red));
@@ -48,6 +51,7 @@ namespace RalvaVex.Forms
 			Pen pen = new Pen(this.ForeColor, 1f);
 			g.DrawLine(pen, 0, 0, this.Width, this.Height);
 			g.DrawLine(pen, this.Width, 0, 0, this.Height);
+			pen.Dispose();
 			// A 2-pixel ring in the background colour hides the cross ends along the clipped edge.
 			pen = new Pen(this.BackColor, 2f);
 			g.DrawEllipse(pen, rect);
@@ -62,6 +66,7 @@ namespace RalvaVex.Forms
 			OnDraw(bg.Graphics);
 
 			bg.Render(e.Graphics);
+			bg.Dispose();
 		}
 	}
 }

@@ -54,23 +54,30 @@ namespace RalvaVex.wsControls
 			SizeF mSize = g.MeasureString(Lab, this.Font);
 			PointF pBegin = new PointF((this.Width - mSize.Width) / 2, (this.Height - mSize.Height) / 2);
 			if (ShowOuter) {
-				g.FillPie(new SolidBrush(this.ForeColor), rect, 0, 360);
-				g.DrawString(Lab, this.Font, new SolidBrush(this.BackColor), pBegin);
+				SolidBrush fill = new SolidBrush(this.ForeColor);
+				SolidBrush text = new SolidBrush(this.BackColor);
+				g.FillPie(fill, rect, 0, 360);
+				g.DrawString(Lab, this.Font, text, pBegin);
+				fill.Dispose();
+				text.Dispose();
 			} else {
 				Pen pen = new Pen(this.ForeColor, 1f);
-				g.DrawString(Lab, this.Font, new SolidBrush(this.ForeColor), pBegin);
+				SolidBrush text = new SolidBrush(this.ForeColor);
+				g.DrawString(Lab, this.Font, text, pBegin);
 				g.DrawEllipse(pen, rect);
 				pen.Dispose();
+				text.Dispose();
 			}
 		}
 
 		protected override void OnPaint(PaintEventArgs e) {
-			// Each paint allocates a new buffer the size of the client area and draws into it. The
-			// earlier buffer is not disposed.
+			// Each paint allocates a new buffer the size of the client area, draws into it, and
+			// disposes it once rendered.
 			bgc = BufferedGraphicsManager.Current;
 			bg = bgc.Allocate(e.Graphics, new Rectangle(0, 0, this.ClientSize.Width, this.ClientSize.Height));
 			OnDraw(bg.Graphics);
 			bg.Render(e.Graphics);
+			bg.Dispose();
 		}
 	}
 }
