@@ -1,4 +1,4 @@
-// Example of viFsq (001_DraviRen/src/viFsq.cs): sets the spectrum analyzer at host:port up around
+// Example of viFsq (DraviRen/viFsq.cs): sets the spectrum analyzer at host:port up around
 // a tone at the centre frequency and prints what it measures.
 //
 //     mono AnalyzerExample.exe host:port [centre-MHz]      (centre 1000 MHz when left out)
