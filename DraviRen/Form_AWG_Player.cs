@@ -400,7 +400,7 @@ namespace DraviRen
 					bw.Close();
 					return;
 				}
-				bw.Write(page.tfbuf, 0, 512 * (int)nPage);
+				bw.Write(page.tfbuf, 0, Usb3Device.PageLength * (int)nPage);
 			}
 			bw.Close();
 		}
@@ -468,10 +468,10 @@ namespace DraviRen
 				br.BaseStream.Seek(0, SeekOrigin.Begin);
 				// Length is rounded up to whole 512-byte pages, e.g. 1000 bytes gives 1 page plus
 				// 1 for the remainder, so 2.
-				int TotalPage = (int)(br.BaseStream.Length / 512);
-				if (br.BaseStream.Length % 512 > 0) TotalPage++;
+				int TotalPage = (int)(br.BaseStream.Length / Usb3Device.PageLength);
+				if (br.BaseStream.Length % Usb3Device.PageLength > 0) TotalPage++;
 				SD_Page page = new SD_Page();
-				page.Data = br.ReadBytes(512);
+				page.Data = br.ReadBytes(Usb3Device.PageLength);
 				string tatstr = System.Text.Encoding.Default.GetString(page.Data, 0, 8);
 				// Only files whose first four bytes read "#WFM" are accepted.
 				if (tatstr.Substring(0, 4) != "#WFM")
@@ -501,7 +501,7 @@ namespace DraviRen
 				NextAddress++;
 				// Bulk writes go 511 pages at a time; with 512-byte pages this is 261,632 bytes
 				// per pass.
-				int nBuffer = 511 * 512;
+				int nBuffer = 511 * Usb3Device.PageLength;
 				while ((br.BaseStream.Length - br.BaseStream.Position) > nBuffer)
 				{
 					page.tfbuf = br.ReadBytes(nBuffer);
@@ -522,15 +522,15 @@ namespace DraviRen
 					page.tfbuf = br.ReadBytes(cbytes);
 					// Rounds the tail up to whole pages: 700 bytes becomes 1212, and 1212 / 512
 					// writes 2 pages; an exact 1024 stays at 2 pages.
-					if (cbytes % 512 > 0) cbytes += 512;
-					if (!page.WritePages(device, NextAddress, (uint)cbytes / 512))
+					if (cbytes % Usb3Device.PageLength > 0) cbytes += Usb3Device.PageLength;
+					if (!page.WritePages(device, NextAddress, (uint)cbytes / Usb3Device.PageLength))
 					{
 						MessageBox.Show("Fail To Write AWG Memory, Write WFM Page Data", "AWG", MessageBoxButtons.OK, MessageBoxIcon.Information);
 						br.Close();
 						fs.Close();
 						return false;
 					}
-					NextAddress += (uint)cbytes / 512;
+					NextAddress += (uint)cbytes / Usb3Device.PageLength;
 				}
 				//write info
 				page = new SD_Page();
@@ -619,7 +619,7 @@ namespace DraviRen
 				// The next append starts where this file's data ended.
 				PageAddress = NextAddress;
 				byte[] hot = new byte[4];
-				hot[0] = 0x1A;
+				hot[0] = Usb3Device.WFMINFO;
 				hot[1] = 0;
 				// The command header carries the attribute block length, 128.
 				hot[2] = (byte)attribute.Length;

@@ -10,29 +10,29 @@ namespace RalvaVex
 		/// <summary>
 		/// Read-back buffer for Write's verify step.
 		/// </summary>
-		byte[] rd = new byte[512];
+		byte[] rd = new byte[Usb3Device.PageLength];
 		/// <summary>
 		/// Room for 512 pages of 512 bytes for the multi-page transfers.
 		/// </summary>
-		public byte[] tfbuf = new byte[512 * 512];
+		public byte[] tfbuf = new byte[512 * Usb3Device.PageLength];
 
 		public SD_Page() {
-			Data = new byte[512];
+			Data = new byte[Usb3Device.PageLength];
 		}
 
 		public SD_Page(byte[] _data) {
-			Data = new byte[512];
+			Data = new byte[Usb3Device.PageLength];
 			// Input longer than 512 bytes is truncated; shorter input is zero-padded.
-			if (_data.Length > 512)
-				Array.Copy(_data, Data, 512);
+			if (_data.Length > Usb3Device.PageLength)
+				Array.Copy(_data, Data, Usb3Device.PageLength);
 			else
 				Array.Copy(_data, Data, _data.Length);
 		}
 
 		public SD_Page(byte[] _data, int start_index) {
-			Data = new byte[512];
+			Data = new byte[Usb3Device.PageLength];
 			// Throws unless _data holds 512 bytes from start_index on.
-			Array.Copy(_data, start_index, Data, 0, 512);
+			Array.Copy(_data, start_index, Data, 0, Usb3Device.PageLength);
 		}
 
 		/// <summary>
@@ -54,19 +54,19 @@ namespace RalvaVex
 		}
 
 		public bool Read(Usb3Device device, uint page_address) {
-			return device.SReadTF(page_address, Data, 0, 512);
+			return device.SReadTF(page_address, Data, 0, Usb3Device.PageLength);
 		}
 
 		public bool Write(Usb3Device device, uint page_address) {
-			if (Data.Length < 512) {
-				byte[] pg = new byte[512];
+			if (Data.Length < Usb3Device.PageLength) {
+				byte[] pg = new byte[Usb3Device.PageLength];
 				Array.Copy(Data, 0, pg, 0, Data.Length);
-				Data = new byte[512];
-				Array.Copy(pg, Data, 512);
+				Data = new byte[Usb3Device.PageLength];
+				Array.Copy(pg, Data, Usb3Device.PageLength);
 			}
 			// A write only counts as good when reading the page back matches every byte.
-			if (device.SWriteTF(Data, page_address, 0, 512)) {
-				if (device.SReadTF(page_address, rd, 0, 512) && Data.SequenceEqual(rd)) return true;
+			if (device.SWriteTF(Data, page_address, 0, Usb3Device.PageLength)) {
+				if (device.SReadTF(page_address, rd, 0, Usb3Device.PageLength) && Data.SequenceEqual(rd)) return true;
 			}
 			return false;
 		}

@@ -169,7 +169,7 @@ namespace RalvaVex
             FirmwareVer = 0;
             DriverVer = 0;
             LibraryVer = 0;
-            Register = new uint[5];
+            Register = new uint[RegisterCount];
             // Each buffer holds 0x4000 bytes. At 4 bytes per I/Q sample that is at most 4096
             // samples for the SinWaveBuilder overloads that fill writeBuf.
             writeBuf = new byte[0x4000];
@@ -685,7 +685,7 @@ namespace RalvaVex
         {
             idn = "BelraTix ";
             byte[] cmd = new byte[4];
-            cmd[0] = 0x2D;
+            cmd[0] = IDN;
             cmd[1] = 0;
             cmd[2] = 0;
             cmd[3] = 0;
@@ -762,7 +762,7 @@ namespace RalvaVex
         public bool QueryState(out bool bRF, out bool bMod, out bool bExt)
         {
             byte[] cmd = new byte[4];
-            cmd[0] = 0x1D;
+            cmd[0] = QUERY_STATE;
             bRF = false;
             bMod = false;
             bExt = false;
@@ -795,7 +795,7 @@ namespace RalvaVex
             frequency = 0;
             byte[] cmd = new byte[4];
             byte[] buffer = new byte[8];
-            cmd[0] = 0x1E;
+            cmd[0] = QUERY_FH;
             if (!this.WriteMcu(cmd))
                 return false;
             uint f_h = 0;
@@ -807,7 +807,7 @@ namespace RalvaVex
             byte[] res_h = BitConverter.GetBytes(f_h);
             Array.Copy(res_h, 1, buffer, 3, 3);
             System.Threading.Thread.Sleep(5);
-            cmd[0] = 0x1F;
+            cmd[0] = QUERY_FL;
             if (!this.WriteMcu(cmd))
                 return false;
             uint f_l = 0;
@@ -832,7 +832,7 @@ namespace RalvaVex
             // -17500 is the value left in power when the query fails before parsing.
             power = -17500;
             byte[] cmd = new byte[4];
-            cmd[0] = 0x20;
+            cmd[0] = QUERY_POWR;
             if (!this.WriteMcu(cmd))
                 return false;
             System.Threading.Thread.Sleep(5);
@@ -1263,9 +1263,9 @@ namespace RalvaVex
             // The upper bits select the DAC register and the low 13 bits hold the offset. Q is
             // written before I, with a 5 ms gap after each write.
             uint cmd = 0x98000;
-            cmd += (ushort)Get2sValue(qOfs, 0x2000);
+            cmd += (ushort)Get2sValue(qOfs, QMC_OFS_MASK);
             uint cmd1 = 0x80000;
-            cmd1 += (ushort)Get2sValue(iOfs, 0x2000);
+            cmd1 += (ushort)Get2sValue(iOfs, QMC_OFS_MASK);
 
             if (!this.DacSpiWrite(cmd))
             {
@@ -1288,7 +1288,7 @@ namespace RalvaVex
             // Gains and phase use 12-bit fields (mask 0x1000) under their own register prefixes.
             // The phase is written last, by QmcSetPhase.
             uint cmd = 0xC0000;
-            cmd += (ushort)Get2sValue(iGain, 0x1000);
+            cmd += (ushort)Get2sValue(iGain, QMC_Gain_MASK);
             if (!this.DacSpiWrite(cmd))
             {
                 MessageBox.Show("Fail To Set QMC Gain(I)", "BBG", MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -1296,7 +1296,7 @@ namespace RalvaVex
             }
             System.Threading.Thread.Sleep(5);
             uint cmdq = 0xD0000;
-            cmdq += (ushort)Get2sValue(qGain, 0x1000);
+            cmdq += (ushort)Get2sValue(qGain, QMC_Gain_MASK);
             if (!this.DacSpiWrite(cmdq))
             {
                 MessageBox.Show("Fail To Set QMC Gain(Q)", "BBG", MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -1309,7 +1309,7 @@ namespace RalvaVex
         public bool QmcSetPhase(int phase)
         {
             uint cmd = 0x103000;
-            cmd += (ushort)Get2sValue(phase, 0x1000);
+            cmd += (ushort)Get2sValue(phase, QMC_Phase_MASK);
             if (!this.DacSpiWrite(cmd))
             {
                 MessageBox.Show("Fail To Set QMC Phase", "BBG", MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -1331,11 +1331,11 @@ namespace RalvaVex
             txFreq[7] = txFreq[5];
             txFreq[6] = txFreq[4];
             txFreq[5] = txFreq[3];
-            txFreq[4] = 0x14;
+            txFreq[4] = FREQ_H;
             txFreq[3] = txFreq[2];
             txFreq[2] = txFreq[1];
             txFreq[1] = txFreq[0];
-            txFreq[0] = 0x15;
+            txFreq[0] = FREQ_L;
             if (!this.WriteMcu(txFreq))
             {
                 System.Windows.Forms.MessageBox.Show("Fail To Set Frequency", "Communication Error",
@@ -1360,7 +1360,7 @@ namespace RalvaVex
             txPow[3] = txPow[1];
             txPow[2] = txPow[0];
             txPow[1] = 0;
-            txPow[0] = 0x16;
+            txPow[0] = RFPOWER;
             if (!this.WriteMcu(txPow))
             {
                 System.Windows.Forms.MessageBox.Show("Fail To Set Power", "Communication Error",
@@ -1395,7 +1395,7 @@ namespace RalvaVex
                 }
             }
             byte[] cmd = new byte[4];
-            cmd[0] = 0x18;
+            cmd[0] = RF;
             if (OUTPUT)
                 cmd[1] = 1;
             else
@@ -1406,7 +1406,7 @@ namespace RalvaVex
         public bool SetRef()
         {
             byte[] cmd = new byte[4];
-            cmd[0] = 0x19;
+            cmd[0] = REF;
             if (EXTREF)
                 cmd[1] = 1;
             else
@@ -1421,7 +1421,7 @@ namespace RalvaVex
             // Sends the low 24 bits of val little-endian after the opcode. SetVca1 and SetDsa use
             // the same layout.
             byte[] data = BitConverter.GetBytes(val);
-            cmd[0] = 0x24;
+            cmd[0] = VCA0;
             cmd[1] = data[0];
             cmd[2] = data[1];
             cmd[3] = data[2];
@@ -1433,7 +1433,7 @@ namespace RalvaVex
             System.Threading.Thread.Sleep(5);
             byte[] cmd = new byte[4];
             byte[] data = BitConverter.GetBytes(val);
-            cmd[0] = 0x25;
+            cmd[0] = VCA1;
             cmd[1] = data[0];
             cmd[2] = data[1];
             cmd[3] = data[2];
@@ -1445,7 +1445,7 @@ namespace RalvaVex
             System.Threading.Thread.Sleep(5);
             byte[] cmd = new byte[4];
             byte[] data = BitConverter.GetBytes(val);
-            cmd[0] = 0x23;
+            cmd[0] = DSA;
             cmd[1] = data[0];
             cmd[2] = data[1];
             cmd[3] = data[2];
@@ -1520,7 +1520,7 @@ namespace RalvaVex
             FileStream fs = new FileStream(filename, FileMode.Open);
             BinaryReader fr = new BinaryReader(fs, new UTF8Encoding());
             fr.BaseStream.Seek(0, System.IO.SeekOrigin.Begin);
-            if (fr.BaseStream.Length < 512)
+            if (fr.BaseStream.Length < PageLength)
             {
                 MessageBox.Show("Invalidate WaveForm Format", "BBG",
                    MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -1610,7 +1610,7 @@ namespace RalvaVex
         private void WriteDDR(BackgroundWorker backgroundWorker1)
         {
             byte[] ben = new byte[8];
-            ben[0] = 0x12;
+            ben[0] = DACINX;
             ben[1] = (byte)DacInx;
             // The clock word is built from DAC registers 7 and 8 with their 0x140000 and 0x150000
             // prefixes removed: v = (r8 << 16) + r7, then DacClock / (2^32 / v). For example, v =
@@ -1694,7 +1694,7 @@ namespace RalvaVex
         private bool BbgSetStatus()
         {
             byte[] cmd = new byte[4];
-            cmd[0] = 0x17;
+            cmd[0] = MOD;
             if (this.BBG)
                 cmd[1] = 1;
             // cmd[1] stays 0 when BBG is false, which reports baseband off.
@@ -2022,7 +2022,7 @@ namespace RalvaVex
         private bool SetWfmPwrOfs()
         {
             byte[] cmd = new byte[4];
-            cmd[0] = 0x2F;
+            cmd[0] = WFMOFS;
             // Sends the 16-bit offset little-endian in bytes 1 and 2.
             byte[] data = BitConverter.GetBytes(this.Wfm_Pwr_Ofs);
             cmd[1] = data[0];
@@ -2033,7 +2033,7 @@ namespace RalvaVex
         private bool SetQmcPwrOfs()
         {
             byte[] cmd = new byte[4];
-            cmd[0] = 0x30;
+            cmd[0] = QMCOFS;
             byte[] data = BitConverter.GetBytes(this.Qmc_Pwr_Ofs);
             cmd[1] = data[0];
             cmd[2] = data[1];
@@ -2047,7 +2047,7 @@ namespace RalvaVex
         public bool QueryOvp()
         {
             byte[] cmd = new byte[4];
-            cmd[0] = 0x31;
+            cmd[0] = Query_OVP;
             cmd[1] = 0;
             cmd[2] = 0;
             cmd[3] = 0;
@@ -2219,8 +2219,7 @@ namespace RalvaVex
                 return false;
             }
             byte[] cmd = new byte[4];
-            // DELWFM + 1 is 0x1C, the list-clear opcode.
-            cmd[0] = DELWFM + 1;
+            cmd[0] = WFMCLR;
             if (!this.WriteMcu(cmd))
             {
                 System.Windows.Forms.MessageBox.Show("Fail To Write Waveform Info.", "Communication Error",
@@ -2304,12 +2303,12 @@ namespace RalvaVex
                 fs = new FileStream(filename, FileMode.Open);
                 BinaryReader fr = new BinaryReader(fs, new UTF8Encoding());
                 fr.BaseStream.Seek(0, System.IO.SeekOrigin.Begin);
-                int pages = (int)(fr.BaseStream.Length / 512);
-                if (fr.BaseStream.Length % 512 > 0)
+                int pages = (int)(fr.BaseStream.Length / PageLength);
+                if (fr.BaseStream.Length % PageLength > 0)
                     pages++;
                 SD_Page subpage = new SD_Page();
 
-                subpage.Data = fr.ReadBytes(512);
+                subpage.Data = fr.ReadBytes(PageLength);
                 string str = Encoding.Default.GetString(subpage.Data, 0, 8);
                 if (str.Substring(0, 4) != "#WFM")
                 {
