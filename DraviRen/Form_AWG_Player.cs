@@ -638,8 +638,7 @@ namespace DraviRen
 					fiex = 0x100000000UL / fiex;
 					fiex = fconvert / fiex;
 				}
-				byte[] fxd = new byte[4];
-				fxd = BitConverter.GetBytes(fiex);
+				byte[] fxd = BitConverter.GetBytes(fiex);
 				Array.Copy(fxd, 0, attribute, 124, 4);
 				// The command header goes to the MCU before the attribute block.
 				device.WriteMcu(hot, "Fail To Write Waveform Command.");

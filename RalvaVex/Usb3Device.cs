@@ -922,7 +922,7 @@ namespace RalvaVex
             while (caldata.Count % 256 > 0)
                 caldata.Add(0);
             int pages = caldata.Count * 2 / PageLength;
-            byte[] bytes = new byte[2];
+            byte[] bytes;
             uint address = ALC_ADDRESS;
             int i = 0;
             for (int n = 0; n < pages; n++)
@@ -1082,11 +1082,9 @@ namespace RalvaVex
             while (dat.Count % 256 > 0)
                 dat.Add(0);
             int pages = dat.Count * 2 / PageLength;
-            uint address = ALC_ADDRESS;
             int i = 0;
             for (int n = 0; n < pages; n++)
             {
-                address = (uint)(QMC_ADDRESS + PageLength * n);
                 for (int k = 0; k < 256; k++)
                 {
                     if (!QmcRecord16((byte)k, dat[i]))
@@ -1235,8 +1233,6 @@ namespace RalvaVex
         /// </summary>
         public bool QmcEnable()
         {
-            uint oc = this.dacreg[1] & 0x2000;
-            uint om = this.dacreg[1] & 0x8000;
             uint cmd = this.dacreg[1];
             cmd |= 0x8000;
             cmd |= 0x2000;
@@ -1322,12 +1318,11 @@ namespace RalvaVex
         public bool SetFrequency(UInt64 f)
         {
             FREQUENCY = f;
-            byte[] txFreq = new byte[8];
             // Repacks the 48-bit frequency into two 4-byte MCU commands: 0x15 with bytes 0 to 2
             // and 0x14 with bytes 3 to 5. The copies go from the highest index down so no source
             // byte is overwritten before it is read. For example, 2.4 GHz = 0x8F0D1800 becomes 15
             // 00 18 0D | 14 8F 00 00.
-            txFreq = BitConverter.GetBytes(f);
+            byte[] txFreq = BitConverter.GetBytes(f);
             txFreq[7] = txFreq[5];
             txFreq[6] = txFreq[4];
             txFreq[5] = txFreq[3];
@@ -1353,10 +1348,9 @@ namespace RalvaVex
         public bool SetPower(int p)
         {
             POWER = p;
-            byte[] txPow = new byte[4];
             // Only the low 16 bits of p are sent, in bytes 2 and 3 after the 0x16 opcode. For
             // example, -17500 gives 16 00 A4 BB.
-            txPow = BitConverter.GetBytes(p);
+            byte[] txPow = BitConverter.GetBytes(p);
             txPow[3] = txPow[1];
             txPow[2] = txPow[0];
             txPow[1] = 0;
@@ -1471,8 +1465,7 @@ namespace RalvaVex
 
         public bool WriteTFPages(byte[] tfbuf , UInt32 tfaddress, UInt32 pages)
         {
-            byte[] tf = tfbuf;
-            int res = TFWritePages(this.Handel, tfaddress, pages, tf);
+            int res = TFWritePages(this.Handel, tfaddress, pages, tfbuf);
 
             if (res == 1)
                 return true;
@@ -1594,7 +1587,7 @@ namespace RalvaVex
         private void WriteWFM(BackgroundWorker backgroundWorker1)
         {
             byte[] wfmbuffer = new byte[this.data.Count * 2];
-            byte[] Shortbuffer = new byte[2];
+            byte[] Shortbuffer;
             for (int i = 0; i < this.data.Count; i++)
             {
                 Shortbuffer = BitConverter.GetBytes(this.data[i]);
@@ -1624,8 +1617,7 @@ namespace RalvaVex
                 val = 0x100000000 / val;
                 val = DacClock / val;
             }
-            byte[] bytes = new byte[8];
-            bytes = BitConverter.GetBytes(val);
+            byte[] bytes = BitConverter.GetBytes(val);
             Array.Copy(bytes, 0, ben, 2, 6);
             // Sent through the direct path, so opcode 0x12 goes out as 0x92. Bytes 2 to 7 carry
             // the low 48 bits of the clock word.
@@ -1803,7 +1795,7 @@ namespace RalvaVex
         {
             UInt16[] data_i = new UInt16[num_samples];
             UInt16[] data_q = new UInt16[num_samples];
-            byte[] bytearray = new byte[2];
+            byte[] bytearray;
             for (int i = 0; i < num_samples; i++)
             {
                 data_i[i] = (UInt16)(32767 * Math.Cos(2 * Math.PI * i / nop_cycle) + 32768);
@@ -1822,7 +1814,7 @@ namespace RalvaVex
         {
             Int16[] data_i = new Int16[num_samples];
             Int16[] data_q = new Int16[num_samples];
-            byte[] bytearray = new byte[2];
+            byte[] bytearray;
             for (int i = 0; i < num_samples; i++)
             {
                 // Same as SinWaveBuilder but with Int16 storage. The + 32768 term pushes values
@@ -1845,7 +1837,7 @@ namespace RalvaVex
             ar = new byte[num_samples * 4];
             UInt16[] data_i = new UInt16[num_samples];
             UInt16[] data_q = new UInt16[num_samples];
-            byte[] bytearray = new byte[2];
+            byte[] bytearray;
             for (int i = 0; i < num_samples; i++)
             {
                 data_i[i] = (UInt16)(32767 * Math.Cos(2 * Math.PI * i / nop_cycle) + 32768);
@@ -1865,7 +1857,7 @@ namespace RalvaVex
             ar = new Collection<short>();
             UInt16[] data_i = new UInt16[num_samples];
             UInt16[] data_q = new UInt16[num_samples];
-            byte[] bytearray = new byte[2];
+            byte[] bytearray;
             for (int i = 0; i < num_samples; i++)
             {
                 data_i[i] = (UInt16)(32767 * Math.Cos(2 * Math.PI * i / nop_cycle) + 32768);
@@ -2472,8 +2464,7 @@ namespace RalvaVex
                     tfClock = 0x100000000 / tfClock;
                     tfClock = res3 / tfClock;
                 }
-                byte[] tfWord = new byte[4];
-                tfWord = BitConverter.GetBytes(tfClock);
+                byte[] tfWord = BitConverter.GetBytes(tfClock);
                 Array.Copy(tfWord, 0, info, 124, 4);
                 // The command announces the 128-byte info block, which WriteMcu then sends as 32
                 // frames.
