@@ -311,7 +311,7 @@ namespace DraviRen
 			this.button_SD_Read.TabIndex = 29;
 			this.button_SD_Read.Text = "Read";
 			this.button_SD_Read.UseVisualStyleBackColor = false;
-			this.button_SD_Read.Click += new System.EventHandler(this.Button_SD_Play_Click);
+			this.button_SD_Read.Click += new System.EventHandler(this.Button_SD_Read_Click);
 			// 
 			// progressBar2
 			// 

@@ -42,8 +42,8 @@ namespace DraviRen
 			if (device.Handel == IntPtr.Zero) return;
 			//Query Power & Frequency & Output Status
 			System.Threading.Thread.Sleep(250);
-			if (!device.QueryIdn(out string dummy)) MessageBox.Show("Fail To Set Get Devie Info", "AWG", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-			label_NumberOfDevices.Text = dummy;
+			if (!device.QueryIdn(out string idn)) MessageBox.Show("Fail To Set Get Devie Info", "AWG", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+			label_NumberOfDevices.Text = idn;
 			System.Threading.Thread.Sleep(5);
 
 			ulong f = 0;
@@ -405,7 +405,7 @@ namespace DraviRen
 			bw.Close();
 		}
 
-		private void Button_SD_Play_Click(object sender, EventArgs e)
+		private void Button_SD_Read_Click(object sender, EventArgs e)
 		{
 			if (listView_SD.SelectedIndices.Count < 1)
 			{
@@ -472,9 +472,9 @@ namespace DraviRen
 				if (br.BaseStream.Length % Usb3Device.PageLength > 0) TotalPage++;
 				SD_Page page = new SD_Page();
 				page.Data = br.ReadBytes(Usb3Device.PageLength);
-				string tatstr = System.Text.Encoding.Default.GetString(page.Data, 0, 8);
+				string header = System.Text.Encoding.Default.GetString(page.Data, 0, 8);
 				// Only files whose first four bytes read "#WFM" are accepted.
-				if (tatstr.Substring(0, 4) != "#WFM")
+				if (header.Substring(0, 4) != "#WFM")
 				{
 					MessageBox.Show("Invalidate WaveForm Format","AWG",MessageBoxButtons.OK, MessageBoxIcon.Information);
 					br.Close();
@@ -618,30 +618,30 @@ namespace DraviRen
 				}
 				// The next append starts where this file's data ended.
 				PageAddress = NextAddress;
-				byte[] hot = new byte[4];
-				hot[0] = Usb3Device.WFMINFO;
-				hot[1] = 0;
+				byte[] cmd = new byte[4];
+				cmd[0] = Usb3Device.WFMINFO;
+				cmd[1] = 0;
 				// The command header carries the attribute block length, 128.
-				hot[2] = (byte)attribute.Length;
-				hot[3] = 0;
+				cmd[2] = (byte)attribute.Length;
+				cmd[3] = 0;
 				ulong finteger = BitConverter.ToUInt16(attribute, 64);
 				ulong fdiv = BitConverter.ToUInt16(attribute, 68);
 				ulong fconvert = BitConverter.ToUInt32(attribute, 28);
 				// Builds a 32-bit divisor from the word at 68 in the high half and the word at 64
 				// in the low half. For a value of 65536, 2^32 / 65536 = 65536, and the result is
 				// the word at 28 divided by 65536. A zero divisor skips the division and leaves 0.
-				ulong fiex = fdiv;
-				fiex = fiex << 16;
-				fiex = fiex + finteger;
-				if (fiex > 0)
+				ulong tfClock = fdiv;
+				tfClock = tfClock << 16;
+				tfClock = tfClock + finteger;
+				if (tfClock > 0)
 				{
-					fiex = 0x100000000UL / fiex;
-					fiex = fconvert / fiex;
+					tfClock = 0x100000000UL / tfClock;
+					tfClock = fconvert / tfClock;
 				}
-				byte[] fxd = BitConverter.GetBytes(fiex);
-				Array.Copy(fxd, 0, attribute, 124, 4);
+				byte[] tfWord = BitConverter.GetBytes(tfClock);
+				Array.Copy(tfWord, 0, attribute, 124, 4);
 				// The command header goes to the MCU before the attribute block.
-				device.WriteMcu(hot, "Fail To Write Waveform Command.");
+				device.WriteMcu(cmd, "Fail To Write Waveform Command.");
 				device.WriteMcu(attribute, "Fail To Write Waveform Info.");
 				br.Close();
 				fs.Close();

@@ -86,7 +86,7 @@ namespace RalvaVex
         static extern int CloseHandel(IntPtr Handel);
 
         [DllImport("declcftusb3.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-        static extern int ReadReg(IntPtr Handel, byte address, ref uint rstms);
+        static extern int ReadReg(IntPtr Handel, byte address, ref uint data);
 
         [DllImport("declcftusb3.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
         static extern int WriteReg(IntPtr Handel, byte address, uint data);

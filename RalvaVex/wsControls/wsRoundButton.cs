@@ -28,23 +28,23 @@ namespace RalvaVex.wsControls
 			rect = this.ClientRectangle;
 			// Shrunk by one pixel so the ellipse outline is not clipped at the control edge.
 			rect.Inflate(-1, -1);
-			this.MouseHover += SystemClose_MouseHover;
-			this.MouseLeave += SystemClose_MouseLeave;
-			this.SizeChanged += UserButton_SizeChanged;
+			this.MouseHover += RoundButton_MouseHover;
+			this.MouseLeave += RoundButton_MouseLeave;
+			this.SizeChanged += RoundButton_SizeChanged;
 		}
 
-		public virtual void SystemClose_MouseHover(object sender, EventArgs e) {
+		public virtual void RoundButton_MouseHover(object sender, EventArgs e) {
 			ShowOuter = true;
 			this.Refresh();
 		}
 
-		public virtual void SystemClose_MouseLeave(object sender, EventArgs e) {
+		public virtual void RoundButton_MouseLeave(object sender, EventArgs e) {
 			ShowOuter = false;
 			this.Refresh();
 		}
 		public string Lab { get; set; }
 
-		private void UserButton_SizeChanged(object sender, EventArgs e) {
+		private void RoundButton_SizeChanged(object sender, EventArgs e) {
 			rect = this.ClientRectangle;
 			rect.Inflate(-1, -1);
 		}
