@@ -186,7 +186,7 @@ namespace DraviRen
             else
             {
                 attAuto = false;
-                return instr.Write("POW:ATT " + att.ToString());
+                return instr.Write("POW:ATT " + att);
             }
         }
         /// <summary>
